@@ -1,0 +1,48 @@
+using System;
+
+namespace Utility
+{
+    public enum OPERATION_MODE
+    {
+        DISCHARGING, CHARGING
+    }
+
+    public enum GENERATE_TYPE
+    {
+        GTYPE_NOEN, GTYPE_CHARGE, GTYPE_DISCHARGE, GTYPE_DISCHARGE_CHARGE, GTYPE_MEASURE
+    }
+
+    public enum GENERATE_STATE
+    {
+        GSTATE_INIT, GSTATE_CHARGE, GSTATE_DISCHARGE, GSTATE_DISCHARGE_OCV, GSTATE_RELAX, GSTATE_BATADJ, GSTATE_HALT, GSTATE_DONE
+    }
+
+    public enum CALCULATE_STATE
+    {
+        CAL_INIT, CAL_START, CAL_STOP, CAL_ADJUST, CAL_RELAX, CAL_RELAX_DONE, CAL_DONE
+    }
+
+    public enum INSTRUMENT_STATE
+    {
+        NONE, READY, ACT, ERROR
+    }
+
+    public enum BATTERY_ADJUST_STATE
+    {
+        INIT, CHARGE, DISCHARGE, RELAX, DONE
+    }
+
+    public enum TimerMode
+    {
+        OneShot, Periodic
+    }
+
+    /// <summary>
+    /// Period bounds for a timer; the unit is not stated here.
+    /// </summary>
+    public struct TimerCaps
+    {
+        public Int32 periodMin;
+        public Int32 periodMax;
+    }
+}
