@@ -10,8 +10,14 @@ namespace Utility
 
         public static void SetConsoleOut()
         {
-            // Sets Console.Out to itself, so this does not undo an earlier SetStreamWriterOut.
-            Console.SetOut(Console.Out);
+            // Points Console.Out at the standard output again, undoing an earlier SetStreamWriterOut,
+            // and closes that file.
+            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+            if (streamWriter != null)
+            {
+                streamWriter.Close();
+                streamWriter = null;
+            }
         }
 
         public static void SetStreamWriterOut(string path)

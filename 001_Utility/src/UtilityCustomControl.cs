@@ -195,4 +195,12 @@ namespace Utility
             oldValue = (int)Value;
         }
     }
+
+    public class BaudRateUpDown : RestrictedUpDown
+    {
+        public BaudRateUpDown()
+        {
+            baudRates = new int[] { 1200, 2400, 4800, 9600, 19200, 38400, 57600, 115200, 230400, 460800, 921600 };
+        }
+    }
 }

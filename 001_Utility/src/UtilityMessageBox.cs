@@ -31,6 +31,7 @@ namespace Utility
 
         // message
         public static string MessageSerialPortOpenError = "Serial port open failed.";
+        public static string MessageInvalidSOC = "The test has been stopped: an invalid SOC, or an over current.";
 
         public UtilityMessageBox()
         {

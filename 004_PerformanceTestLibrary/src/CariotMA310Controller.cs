@@ -7,6 +7,7 @@ namespace PerformanceTestLibrary
     {
         ACCESS_FROM_PERFORMNACE_TEST=0,
         ACCESS_FROM_TPROFILER=1,
+        FROM_CONFIGURATION=2,
     }
     public delegate void ScanInstrument();
     //Declare update delegate

@@ -11,4 +11,17 @@ namespace PerformanceTestLibrary
     /// Carries the received text in ReceivedData.
     /// </summary>
     public delegate void dataReceived(object sender, SerialPortEventArgs arg);
+
+    /// <summary>
+    /// One line received from the target.
+    /// </summary>
+    public class SerialPortEventArgs : System.EventArgs
+    {
+        public string ReceivedData { get; private set; }
+
+        public SerialPortEventArgs(string data)
+        {
+            ReceivedData = data;
+        }
+    }
 }
