@@ -76,12 +76,6 @@ namespace PerformanceTester
             this.WorkingObject.onCompletedTest += new completedTest(this.WorkingObject_onCompletedTest);
             this.WorkingObject.onEventInvalidSOC += new eventInvalidSOC(this.WorkingObject_onEventInvalidSOC);
 
-            if (this.pTData.useDongleInterface)
-            {
-                this.bleSoc = new BleSoc(this.pTData);
-                this.bleSoc.Show(this);
-            }
-
             if (!this.WorkingObject.Start())
             {
                 DConsole.WriteLine(DebugLevel.ERROR, "The performance test could not start.");
@@ -92,6 +86,13 @@ namespace PerformanceTester
             }
             this.StartedTick = DateTime.Now.Ticks;
             this.Text = "Performance Test Chart - " + this.WorkingObject.TestMode;
+
+            if (this.pTData.useDongleInterface)
+            {
+                // Modal over this modal window: Mono gives input to the top modal window only.
+                this.bleSoc = new BleSoc(this.pTData);
+                this.BeginInvoke((MethodInvoker)(() => this.bleSoc.ShowDialog(this)));
+            }
         }
 
         /// <summary>

@@ -129,6 +129,8 @@ namespace PerformanceTester
             // Hooking FormClosing ties this form's lifetime to the chart window.
             ptf.FormClosing += new FormClosingEventHandler(showForm);
             ptf.ShowDialog(this);            
+            // Mono ignores the Close in showForm while this form owns the modal chart.
+            Close();
         }
 
 

@@ -6,7 +6,7 @@
 //   VISA_SIM_BATTERY_MAH   battery capacity in mAh (default 10)
 //   VISA_SIM_BATTERY_SOC   start state of charge in percent (default 100)
 //   VISA_SIM_BATTERY_OHM   internal resistance in ohm (default 0.1)
-//   VISA_SIM_WIRE_OHM      wiring between the source-meter and the battery in ohm (default 2)
+//   VISA_SIM_WIRE_OHM      wiring between the source-meter and the battery in ohm (default 5)
 //   VISA_SIM_LOAD_A        current that the device under test draws from the battery, in A (default 0)
 //   VISA_SIM_SHUNT_OHM     shunt that the current DMM reads across in volt mode (default 0.1)
 //   VISA_SIM_CURRENTMETER, VISA_SIM_VOLTMETER, VISA_SIM_SMU   resource names
@@ -168,7 +168,7 @@ namespace NationalInstruments.VisaNS
             capacityCoulomb = Number("VISA_SIM_BATTERY_MAH", 10) * 3.6;
             charge = capacityCoulomb * Number("VISA_SIM_BATTERY_SOC", 100) / 100.0;
             batteryOhm = Number("VISA_SIM_BATTERY_OHM", 0.1);
-            wireOhm = Number("VISA_SIM_WIRE_OHM", 2.0);
+            wireOhm = Number("VISA_SIM_WIRE_OHM", 5.0);
             loadCurrent = Number("VISA_SIM_LOAD_A", 0.0);
             shuntOhm = Number("VISA_SIM_SHUNT_OHM", 0.1);
         }
@@ -209,14 +209,13 @@ namespace NationalInstruments.VisaNS
             {
                 return 0.0;
             }
-            double limit = Math.Abs(smuVoltageMode ? smuLimit : smuLevel);
-            double toVoltage = ((smuVoltageMode ? smuLevel : smuLimit) - OpenCircuitVoltage - loadCurrent * batteryOhm) / (batteryOhm + wireOhm);
-            if (smuVoltageMode)
+            if (!smuVoltageMode)
             {
-                return Math.Max(-limit, Math.Min(limit, toVoltage));
+                // A plain bench: the voltage limit of the current source is not reached.
+                return smuLevel;
             }
-            // While sourcing, the voltage limit caps the terminal voltage.
-            return (smuLevel > 0) ? Math.Max(-limit, Math.Min(smuLevel, toVoltage)) : smuLevel;
+            double toVoltage = (smuLevel - OpenCircuitVoltage - loadCurrent * batteryOhm) / (batteryOhm + wireOhm);
+            return Math.Max(-Math.Abs(smuLimit), Math.Min(Math.Abs(smuLimit), toVoltage));
         }
 
         private double BatteryCurrent
