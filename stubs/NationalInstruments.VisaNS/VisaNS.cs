@@ -309,8 +309,6 @@ namespace NationalInstruments.VisaNS
                     break;
                 case "MEAS:CURR?":
                     return Format(SmuCurrent());
-                case "MEAS:VOLT?":
-                    return Format(BatteryVoltage + SmuCurrent() * wireOhm);
             }
             return null;
         }

@@ -62,11 +62,6 @@ int CSOCFM_initialize_no_uart(void)
     return 0;
 }
 
-void DoSomethingInC(unsigned short example, char another)
-{
-    printf("SOCFMonitor stand-in: %u %c\n", example, another);
-}
-
 int CSOCFM_scan_start(void)
 {
     if (state != STATE_INITIALIZED)
@@ -94,19 +89,11 @@ int CSOCFM_ble_handle(void)
     case STATE_CONNECTED:
         state = STATE_REGISTER_NOTIFIER_READY;
         break;
-    case STATE_REGISTER_NOTIFIER:
-        state = STATE_REGISTERED_NOTIFIER;
-        break;
     case STATE_READY_BATT_LEVEL:
         state = STATE_DONE_READ_BATT_LEVEL;
         break;
     }
     return state;
-}
-
-int CSOCFM_scan_ready(void)
-{
-    return state == STATE_SCAN_COMPLETED;
 }
 
 int CSOCFM_get_state(void)
@@ -141,14 +128,6 @@ int CSOCFM_scan_connect(unsigned short idx)
     if (state != STATE_SCAN_COMPLETED || idx >= num_found)
         return -1;
     state = STATE_CONNECT_READY;
-    return 0;
-}
-
-int CSOCFM_register_notify(void)
-{
-    if (state != STATE_REGISTER_NOTIFIER_READY)
-        return -1;
-    state = STATE_REGISTER_NOTIFIER;
     return 0;
 }
 
