@@ -10,7 +10,8 @@
 //   VISA_SIM_LOAD_A        current that the device under test draws from the battery, in A (default 0)
 //   VISA_SIM_SHUNT_OHM     shunt that the current DMM reads across in volt mode (default 0.1)
 //   VISA_SIM_CURRENTMETER, VISA_SIM_VOLTMETER, VISA_SIM_SMU   resource names
-//     (defaults GPIB0::22::INSTR, GPIB0::23::INSTR, GPIB0::24::INSTR)
+//     (defaults GPIB0::22::INSTR, GPIB0::23::INSTR, GPIB0::24::INSTR); a name that is not a
+//     GPIB resource, such as the serial port /dev/ttyS0, puts that instrument on a serial line
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -79,7 +80,8 @@ namespace NationalInstruments.VisaNS
         protected Session(string resourceName)
         {
             ResourceName = resourceName;
-            HardwareInterfaceType = resourceName.StartsWith("ASRL") ? HardwareInterfaceType.Serial : HardwareInterfaceType.Gpib;
+            // VISA opens a serial port by its port name as well as by ASRL.
+            HardwareInterfaceType = resourceName.StartsWith("GPIB") ? HardwareInterfaceType.Gpib : HardwareInterfaceType.Serial;
         }
 
         public void Dispose()
