@@ -120,6 +120,31 @@ namespace Tests
         }
 
         [Fact]
+        public void CapacityRunGoesOnAfterAFailedZeroVoltRead()
+        {
+            BProfilerData data = NewBench(Bench.NewDirectory());
+            data.formSettingData.measureCapacityDischargeCurrent = 0.5;
+            data.formSettingData.measureCapacityCutOffVoltage = data.voltmeter.MeasureVoltage(1) - 0.5;
+            CALCULATE_STATE last = CALCULATE_STATE.IDLE;
+            BProfilerMeasureCapacity measure = new BProfilerMeasureCapacity(data);
+            measure.CalculateState += (state) => last = state;
+            Assert.True(measure.StartMeasureCapacity());
+
+            // The voltage DMM set to current reads 0 V for a second.
+            Currentmeter misset = new Currentmeter("GPIB0::23::INSTR");
+            misset.Open();
+            misset.SetConfigureDCRangeAndResolution(false, 0.1, 0.0000001);
+            Thread.Sleep(1500);
+            data.voltmeter.SetConfigureVoltDCRangeAndResolution(10, 0.001);
+            misset.Close();
+
+            Assert.Equal(-0.5, data.sourcemeter.MeasureCurrent(), 6);
+            Assert.Equal(CALCULATE_STATE.RUNNING, last);
+            measure.StopTimers();
+            measure.Deinitialize();
+        }
+
+        [Fact]
         public void ProfilingStartsWithTheDischargeItem()
         {
             string dir = Bench.NewDirectory();

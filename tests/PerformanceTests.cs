@@ -131,6 +131,29 @@ namespace Tests
             {
                 Bench.Stop(target);
             }
+
+            // a line whose SOC is no number
+            pTData = NewTestData();
+            port = "/tmp/ttyBENCHN" + Process.GetCurrentProcess().Id;
+            Process pair = Process.Start("socat", "PTY,link=" + port + ",raw,echo=0 PTY,link=" + port + "-board,raw,echo=0");
+            try
+            {
+                Assert.True(Bench.WaitFor(() => File.Exists(port) && File.Exists(port + "-board"), 10));
+                pTData.targetSerial.PortName = port;
+                UpdateChartLog chartLog = NewChartLog(pTData);
+                chartLog.Target = pTData.targetSerial;
+                double? invalid = null;
+                chartLog.onEventInvalidSOC += (s, value) => invalid = value;
+
+                Assert.True(chartLog.Start());
+                Process.Start("bash", "-c 'printf \"LANNETOR_SWFG VOL=3800 SOC=abc\\r\\n\" > " + port + "-board'").WaitForExit();
+                Assert.True(Bench.WaitFor(() => invalid != null, 10));
+                Assert.Equal(-1.0, invalid);
+            }
+            finally
+            {
+                pair.Kill();
+            }
         }
 
         [Fact]
@@ -138,10 +161,13 @@ namespace Tests
         {
             PerformanceTestData pTData = NewTestData();
             pTData.useDongleInterface = true;
-            UpdateChartLog chartLog = NewChartLog(pTData);
+            // the default capacity
+            UpdateChartLog chartLog = new UpdateChartLog(pTData);
+            chartLog.TestMode = OPERATION_MODE.DISCHARGING;
             List<double> targetSocs = new List<double>();
+            List<double> gaugeSocs = new List<double>();
             bool completed = false, invalid = false;
-            chartLog.onUpdatedTestResult += (s, arg) => targetSocs.Add(arg.TargetSoC);
+            chartLog.onUpdatedTestResult += (s, arg) => { targetSocs.Add(arg.TargetSoC); gaugeSocs.Add(arg.BatterySoC); };
             chartLog.onCompletedTest += (s, arg) => completed = true;
             chartLog.onEventInvalidSOC += (s, value) => invalid = true;
 
@@ -151,9 +177,39 @@ namespace Tests
             pTData.BleDongleSOC = 40;
             Assert.True(Bench.WaitFor(() => targetSocs.Count > 0, 5));
             Assert.Equal(40.0, targetSocs[0]);
+            Assert.InRange(gaugeSocs[0], 99.0, 101.0);
             pTData.BleDongleSOC = 0;
             Assert.True(Bench.WaitFor(() => completed, 5));
             Assert.False(invalid);
+            chartLog.Stop();
+
+            // Stop ends the dongle polling, with no serial port set.
+            UpdateTargetSoc targetChecker = new UpdateTargetSoc(pTData);
+            int socs = 0;
+            targetChecker.OnUpdatedSoC += (s, arg) => socs++;
+            Assert.True(targetChecker.Start(true, 1000));
+            Assert.True(Bench.WaitFor(() => socs > 0, 5));
+            targetChecker.Stop();
+            System.Threading.Thread.Sleep(300);
+            int stopped = socs;
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(stopped, socs);
+        }
+
+        [Fact]
+        public void DongleWindowPollsOnlyOnceItsPortOpened()
+        {
+            BleSoc ble = new BleSoc(new PerformanceTestData());
+            ((ComboBox)ble.Controls["cbComport"]).DataSource = new[] { "/dev/ttyACM250" };
+            ble.Show();
+            Assert.Equal(250, ble.comport);
+            Button scan = (Button)ble.Controls["button1"];
+            scan.PerformClick();
+            scan.PerformClick();
+            Bench.WaitFor(() => false, 1);
+            Assert.False(ble.uart_opened);
+            Assert.Equal(0, ble.i);
+            ble.Close();
         }
 
         [Fact]

@@ -41,6 +41,35 @@ namespace Tests
         }
 
         [Fact]
+        public void LogWritersReopenAfterCloseAndReplaceAnOlderLog()
+        {
+            string dir = Bench.NewDirectory();
+            string result = Path.Combine(dir, "result.txt");
+            string log = Path.Combine(dir, "log.txt");
+            File.WriteAllLines(log, Enumerable.Repeat("a stale row of an older and longer run", 10));
+            UtilityLog writer = new UtilityLog(dir);
+
+            Assert.True(writer.CreateStreamWriterForBProfiler(result, false, log, false));
+            writer.WriteHeaderForMeasureCapacityLogFile();
+            writer.WriteLogForMeasureCapacityResult(1.5);
+            writer.CloseWriterForBProfiler();
+            Assert.DoesNotContain("stale", File.ReadAllText(log));
+
+            // the next run on the same writer
+            Assert.True(writer.CreateStreamWriterForBProfiler(result, false, log, false));
+            writer.WriteLogForMeasureCapacityResult(2.5);
+            writer.CloseWriterForBProfiler();
+            Assert.Contains("002.50 mAh", File.ReadAllText(result));
+
+            Assert.True(writer.CreateWriterForPTester("first.txt"));
+            writer.CloseWriterForPTester();
+            Assert.True(writer.CreateWriterForPTester("second.txt"));
+            writer.WriteBodyForPTester("row");
+            writer.CloseWriterForPTester();
+            Assert.Equal("row", File.ReadAllText(Path.Combine(dir, "second.txt")).Trim());
+        }
+
+        [Fact]
         public void VisaDiscoveryListsAndNamesTheBench()
         {
             var list = UtilityVisaInterface.GetVisaInterfaceList();

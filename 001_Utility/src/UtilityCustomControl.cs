@@ -65,8 +65,9 @@ namespace Utility
             if(!DesignMode)
             {
                 Items.AddRange(SerialPort.GetPortNames());
-                // Throws when no serial ports exist, since index 0 is then out of range.
-                SelectedIndex = 0;
+                // Selects the first port; with no serial ports nothing is selected.
+                if (Items.Count > 0)
+                    SelectedIndex = 0;
             }
             base.OnCreateControl();
         }
@@ -103,9 +104,10 @@ namespace Utility
                
                 try
                 {
-                    // Non-numeric text raises FormatException, and a value outside
-                    // Minimum..Maximum raises ArgumentOutOfRangeException from the Value setter.
-                    // Both restore the last valid value.
+                    // Non-numeric text raises FormatException, a number beyond the int range
+                    // OverflowException, and a value outside Minimum..Maximum
+                    // ArgumentOutOfRangeException from the Value setter. All restore the last
+                    // valid value.
                     Value = Convert.ToInt32(Text);
                     base.OnTextChanged(e);
                     oldValue = (int)Value;
@@ -116,7 +118,7 @@ namespace Utility
                     DConsole.WriteLine(DebugLevel.WARNING, err.Message);
                     MessageBox.Show("Invalid value. Please, Check the value. Must be non-negative", "ERROR !", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
-                catch (ArgumentOutOfRangeException err2)
+                catch (Exception err2) when (err2 is ArgumentOutOfRangeException || err2 is OverflowException)
                 {
                     Text = Value.ToString();
                     DConsole.WriteLine(DebugLevel.WARNING, err2.Message);

@@ -26,15 +26,17 @@ namespace Utility
         private StreamWriter sWriter2;
 
         private string _log_path = string.Empty;
+        private string _log_directory = string.Empty;
         public string LogPath
         {
             get { return _log_path; }
-            set { _log_path = value; }
+            set { _log_path = value; _log_directory = value; }
         }
 
         public UtilityLog(string path)
         {
             _log_path = path;
+            _log_directory = path;
         }
 
         // For Performance Tester
@@ -63,10 +65,8 @@ namespace Utility
             {
                 File.Delete(logFilename);
             }
-            // OpenOrCreate positions at offset zero without truncating, so a shorter run
-            // overwrites the start of an older log and leaves its tail unless deleteLogFile
-            // removed it.
-            fStream2 = new FileStream(logFilename, FileMode.OpenOrCreate);
+            // Create truncates an older log, so none of its lines remain after this run's.
+            fStream2 = new FileStream(logFilename, FileMode.Create);
             if (fStream2 == null)
             {
                 return false;
@@ -101,7 +101,7 @@ namespace Utility
             {
                 File.Delete(logFilename);
             }
-            fStream2 = new FileStream(logFilename, FileMode.OpenOrCreate);
+            fStream2 = new FileStream(logFilename, FileMode.Create);
             if (fStream2 == null)
             {
                 return false;
@@ -183,8 +183,8 @@ namespace Utility
         }
 
         /// <summary>
-        /// Nulls the writers but leaves the stream fields set, so CreateStreamWriterForBProfiler
-        /// still sees fStream1 as non-null and does not reopen the result file.
+        /// Nulls the writers and the streams, so CreateStreamWriterForBProfiler reopens the result
+        /// file for the next run.
         /// </summary>
         public bool CloseWriterForBProfiler()
         {
@@ -193,12 +193,14 @@ namespace Utility
                 sWriter1.Close();
                 sWriter1 = null;
                 fStream1.Close();
+                fStream1 = null;
             }
             if (sWriter2 != null)
             {
                 sWriter2.Close();
                 sWriter2 = null;
                 fStream2.Close();
+                fStream2 = null;
             }
             return true;
         }
@@ -210,12 +212,13 @@ namespace Utility
                 sWriter1.Close();
                 sWriter1 = null;
                 fStream1.Close();
+                fStream1 = null;
             }
             return true;
         }
 
         /// <summary>
-        /// Unlike the other close methods, this also clears fStream2, so a later create call starts
+        /// Like the other close methods, this also clears fStream2, so a later create call starts
         /// clean.
         /// </summary>
         public bool CloseStreamWriter2()
@@ -319,7 +322,7 @@ namespace Utility
             {
                 return false;
             }
-            _log_path = _log_path + @"\" + file;
+            _log_path = _log_directory + @"\" + file;
             fStream2 = new FileStream(_log_path, FileMode.OpenOrCreate);
             if (fStream2 == null)
             {

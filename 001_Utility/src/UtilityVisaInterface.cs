@@ -94,8 +94,6 @@ namespace Utility
                 // "*IDN?" is the IEEE 488.2 identity query and works on any compliant instrument.
                 visaResponce = mbSession.Query("*IDN?\n");
 
-                mbSession.Dispose();
-
             }
             catch (NationalInstruments.VisaNS.VisaException err)
             {
@@ -108,6 +106,14 @@ namespace Utility
             {
                 visaResponce = "The IDN string is not available";
                 DConsole.WriteLine(Utility.DebugLevel.WARNING, err.Message);
+            }
+            finally
+            {
+                // The opened session is closed whether the query answered or failed.
+                if (ioSession != null)
+                {
+                    ioSession.Dispose();
+                }
             }
             
             return visaResponce;

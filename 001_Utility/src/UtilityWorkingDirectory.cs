@@ -83,10 +83,11 @@ namespace Utility
                     DConsole.WriteLine(DebugLevel.DATA, "Saved result filename("+file+")");
                     // The size comes from the caller, and DrawToBitmap draws only the part of the
                     // form that fits into this bitmap.
-                    Bitmap image = new Bitmap(width, height);
-                    form.DrawToBitmap(image, new System.Drawing.Rectangle(0, 0, image.Width, image.Height));
-                    image.Save(file, ImageFormat.Png);
-                    image.Dispose();
+                    using (Bitmap image = new Bitmap(width, height))
+                    {
+                        form.DrawToBitmap(image, new System.Drawing.Rectangle(0, 0, image.Width, image.Height));
+                        image.Save(file, ImageFormat.Png);
+                    }
                 }
             }
         }

@@ -271,8 +271,8 @@ namespace BatteryProfilerLibrary
 
             // Reaching the cut-off ends the run. The load is switched off first, then all timers
             // are stopped. The result written below is the last capacity computed by the calculate
-            // timer.
-            if (_measuredVoltage <= bProfileData.formSettingData.measureCapacityCutOffVoltage)
+            // timer. A 0 V reading is a failed measurement and does not end the run.
+            if (_measuredVoltage != 0 && _measuredVoltage <= bProfileData.formSettingData.measureCapacityCutOffVoltage)
             {
                 sourcemeter.InputDisable();
                 if (EloadState != null)

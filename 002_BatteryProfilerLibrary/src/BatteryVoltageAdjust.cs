@@ -56,6 +56,10 @@ namespace BatteryProfilerLibrary
 
         System.Threading.Mutex readMutex = null;
 
+        // Cleared by StopAdjust, so a timer tick that is still measuring neither switches an output
+        // on nor restarts the timer.
+        private volatile bool isAdjusting = false;
+
         /// <summary>
         /// Resets both instruments and sets the voltmeter to a 10 V range with 1 mV resolution and
         /// a 1 s integration time, so each reading takes about a second.
@@ -124,6 +128,7 @@ namespace BatteryProfilerLibrary
             relaxCount = 0;
             relaxErrorCount = 0;
             state = BATTERY_ADJUST_STATE.READY;
+            isAdjusting = true;
 
             MeasureVoltage(); // measure voltage
 
@@ -181,6 +186,7 @@ namespace BatteryProfilerLibrary
         /// </summary>
         public void StopAdjust()
         {
+            isAdjusting = false;
             relaxCount = 0;
             relaxErrorCount = 0;
 
@@ -338,6 +344,12 @@ namespace BatteryProfilerLibrary
             // measure voltage
             MeasureVoltage();
 
+            // StopAdjust ran during the reading: no output is switched on again.
+            if (!isAdjusting)
+            {
+                return;
+            }
+
             if(cMode == CONSTANT_MODE.CC_MODE)
             {
                 if (state == BATTERY_ADJUST_STATE.CHARGING)
@@ -362,14 +374,15 @@ namespace BatteryProfilerLibrary
                 else if (state == BATTERY_ADJUST_STATE.DISCHARGING)
                 {
                     // check measured voltage
-                    double offset = DISCHARGE_OFFSET;
+                    double offset = DISCHARGE_OFFSET - 0.0001;
 
 
 
                     dischargeHitCount++;
 
-                    // For a discharge the voltage must fall a full offset below the target and at
-                    // least five ticks must have passed before the load is released.
+                    // For a discharge the voltage must fall the offset less 0.1 mV below the target,
+                    // as the sink's limit stops it one offset below, and at least five ticks must
+                    // have passed before the load is released.
                     if (((targetVoltage - measuredVoltage) >= offset)  && dischargeHitCount >= 5)
                     {
                         dischargeHitCount = 0;
@@ -513,7 +526,7 @@ namespace BatteryProfilerLibrary
                 }
             }
 
-            if(timerVal > 0 && aTimer != null)
+            if(timerVal > 0 && aTimer != null && isAdjusting)
             {
                 aTimer.Interval = (double)timerVal;
                 aTimer.Start();
@@ -527,9 +540,15 @@ namespace BatteryProfilerLibrary
         private void MeasureCurrent()
         {
             readMutex.WaitOne();
-            sourcemeter.ConfigureSenseCurrent(1, 1.0);
-            measuredCurrent = sourcemeter.MeasureCurrent();
-            readMutex.ReleaseMutex();
+            try
+            {
+                sourcemeter.ConfigureSenseCurrent(1, 1.0);
+                measuredCurrent = sourcemeter.MeasureCurrent();
+            }
+            finally
+            {
+                readMutex.ReleaseMutex();
+            }
         }
 
         /// <summary>

@@ -82,6 +82,12 @@ namespace PerformanceTester
         }
         private void findInterface_RunWorkerCompleted(object sender,RunWorkerCompletedEventArgs e)
         {
+            // A search that threw leaves the arrays it did not reach null; the user is told why.
+            if (e.Error != null)
+            {
+                DConsole.WriteLine(DebugLevel.ERROR, "Finding resources failed. " + e.Error.Message);
+                UtilityMessageBox.MessageBoxErrorButtonOK("Finding resources failed.\n" + e.Error.Message);
+            }
             this.gpibSettingsControl1.UpdateResources(gpibResources,serialResources);
         }
         private void findInterface_DoWorker(object sender, DoWorkEventArgs e)
@@ -178,8 +184,8 @@ namespace PerformanceTester
             {
                 this.serialPortSettingsControl1.Enabled = false;
                 pTData.useDongleInterface = true;
-                // Disposing leaves the object referenced, so switching back to serial reuses the
-                // disposed instance instead of creating a new one.
+                // Disposing only closes the port and leaves the object referenced; switching back
+                // to serial reuses it with its port and baud rate, and its Open makes a new port.
                 if (pTData.targetSerial != null)
                 {
                     pTData.targetSerial.Dispose();

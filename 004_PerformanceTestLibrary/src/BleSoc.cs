@@ -514,10 +514,12 @@ namespace PerformanceTestLibrary
                 {
                     Console.WriteLine("ret=[" + ret + "]\n");
                     updateBLEstatus("Failed COM port");
+                    // No port, nothing to poll: the next click tries to open it again.
+                    return;
                 }
 
-                // The polling timer is set up on the first click only. Later clicks go to the
-                // rescan branch, which reuses the running timer.
+                // The polling timer is set up on the first click that opens the port. Later clicks
+                // go to the rescan branch, which reuses the running timer.
                 _timer_ble_msg.Interval = 150;
                 _timer_ble_msg.Enabled = true;
                 _timer_ble_msg.Elapsed += new ElapsedEventHandler(timer_ble_msg_Elapsed);

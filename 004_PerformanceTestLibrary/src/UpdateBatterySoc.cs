@@ -62,6 +62,8 @@ namespace PerformanceTestLibrary
     {
       pTData = data;
       currentMutex = new Mutex();
+      // The reference charge of the default capacity, until a caller sets another.
+      Capacity = _capacity;
     }
 
     public void Dispose()
@@ -178,8 +180,8 @@ namespace PerformanceTestLibrary
     public void Set_now_soc(double soc)
     {
       // The soc argument is a percentage from 0 to 100. This sets the starting charge as that
-      // share of the total, for example 50 of 6,480,000 gives 3,240,000. It only takes effect
-      // after Capacity has been set, because _total_bat_cap stays 0 until then.
+      // share of the total, for example 50 of 6,480,000 gives 3,240,000. A later Capacity does not
+      // change it.
       _init_bat_cap = _total_bat_cap * soc / 100.0;
 
     }
@@ -234,8 +236,8 @@ namespace PerformanceTestLibrary
         current_capacity = (mode == OPERATION_MODE.DISCHARGING)
           ? _total_bat_cap + _total_current : _total_current;
       }
-      // A zero or NaN capacity reports SoC 0 and avoids dividing by zero when Capacity was never
-      // set. The out value stays NaN so the caller can skip the report.
+      // A zero or NaN capacity reports SoC 0 and avoids dividing by zero when Capacity is 0. A NaN
+      // out value lets the caller skip the report.
       if (double.IsNaN(current_capacity) || current_capacity == 0)
         return 0;
 
@@ -262,16 +264,21 @@ namespace PerformanceTestLibrary
         return 0;
 
       // Holds the mutex across the stored-reading query and the read, so the pair is not
-      // interleaved with another caller using this mutex. Every return path releases it.
+      // interleaved with another caller using this mutex. Every return path, and a throw, releases it.
       currentMutex.WaitOne();
-      if (pTData.currentmeter.QueryNumberOfStoredReading() == 0)
+      try
       {
-        DConsole.WriteLine(DebugLevel.FLOW, "Number of Stored Reading is Zero(0)");
-        currentMutex.ReleaseMutex();
-        return Double.NaN;
+        if (pTData.currentmeter.QueryNumberOfStoredReading() == 0)
+        {
+          DConsole.WriteLine(DebugLevel.FLOW, "Number of Stored Reading is Zero(0)");
+          return Double.NaN;
+        }
+        ret = pTData.currentmeter.MeasureCurrent();
       }
-      ret = pTData.currentmeter.MeasureCurrent();
-      currentMutex.ReleaseMutex();
+      finally
+      {
+        currentMutex.ReleaseMutex();
+      }
       if (ret.Equals(Double.NaN))
         DConsole.WriteLine(DebugLevel.ERROR, "Error! During current(Shunt resistor) measurement. value:" + ret.ToString());
       else if (pTData.shuntResistorValue > 0)

@@ -402,16 +402,16 @@ namespace PerformanceTestLibrary
     private string _generateLogFilename()
     {
       string path = (this.TestMode == OPERATION_MODE.CHARGING) ? _workDirInt.PTestChargeLogFile : _workDirInt.PTestDischargeLogFile;
-      // Names are made per minute. A second run in the same minute gets "_2". A third run in that
-      // minute reuses the "_2" name.
+      // Names are made per minute. Later runs in the same minute get "_2", "_3" and so on.
       string ret = path + string.Format("{0:yyyyMMdd_HHmm}", DateTime.Now) + _workDirInt.PTestFileExtenstion;
 
-      // Check duplication ticket(SPI-64162)
-      if (File.Exists(ret))
+      // Check duplication ticket(SPI-64162), in the directory the log is written to
+      int count = 2;
+      while (File.Exists(_workDirInt.WorkDirectory + _workDirInt.performanceTestDirectory + @"\" + ret))
       {
         DConsole.WriteLine(DebugLevel.FLOW, "There is same file(" + ret + ")");
         // has duplication
-        ret = path + string.Format("{0:yyyyMMdd_HHmm}", DateTime.Now) + "_2" + _workDirInt.PTestFileExtenstion;
+        ret = path + string.Format("{0:yyyyMMdd_HHmm}", DateTime.Now) + "_" + count++ + _workDirInt.PTestFileExtenstion;
       }
 
       DConsole.WriteLine(DebugLevel.DATA, "Performance test log file name:" + ret);

@@ -279,8 +279,9 @@ namespace PerformanceTestLibrary
             Utility.DConsole.WriteLine( Utility.DebugLevel.FLOW, String.Format("useDongleInterface({0})", pTData.useDongleInterface.ToString()));
             if ((pTData.useDongleInterface) == true)
             {
-                // Each call adds another Elapsed handler, so a second Start without Stop makes the
-                // dongle SoC get read twice per tick.
+                // The handler is removed before it is added, so a second Start without Stop still
+                // reads the dongle SoC once per tick.
+                this._timer_requestSoC.Elapsed -= new ElapsedEventHandler(this.timer_requestSoC_Dongle_Elapsed);
                 this._timer_requestSoC.Elapsed += new ElapsedEventHandler(this.timer_requestSoC_Dongle_Elapsed);
                 _timer_requestSoC.Enabled = true;
                 _timer_requestSoC.Start();
@@ -296,13 +297,7 @@ namespace PerformanceTestLibrary
         public void Stop()
         {
             Utility.DConsole.WriteLine( Utility.DebugLevel.FLOW, String.Format("_port({0})", (this._port == null) ? "NULL" : "not NULL"));
-            // With no port set this returns before the timer is stopped, so a dongle-only run
-            // keeps ticking.
-            if (this._port == null)
-            {
-                return;
-            }
-
+            // The timer is stopped first, so a dongle-only run with no port set stops too.
             this._timer_requestSoC.Stop();
             this._timer_requestSoC.Enabled = false;
             if (pTData.useDongleInterface)
@@ -316,8 +311,13 @@ namespace PerformanceTestLibrary
                 this._timer_requestSoC.Elapsed -= new ElapsedEventHandler(this.timer_requestSoC_Elapsed);
             }
 
-            // The port is disposed but the field keeps the reference, so a later Start calls Open
-            // on a disposed object.
+            if (this._port == null)
+            {
+                return;
+            }
+
+            // The port is disposed but the field keeps the reference; its Dispose only closes,
+            // so a later Start opens it again.
             this._port.Close();
             this._port.Dispose();
         }
@@ -396,7 +396,7 @@ namespace PerformanceTestLibrary
                 }
                 // Firmware image or bootloader messages carry no SoC; they are reported as -100 so
                 // they differ from an ordinary invalid -1.
-                if (text.Equals("image") ||
+                if (text.StartsWith("image") ||
                     text.Equals("Bootloader")) //0x00000040
                 {
                     imageMsg = true;
@@ -423,18 +423,17 @@ namespace PerformanceTestLibrary
                 try
                 {
                     // Raw value is tenths, e.g. "723" gives 72.3. A non-numeric token throws
-                    // FormatException, which is not caught here.
+                    // FormatException, caught below, and result_soc stays -1.
                     result_soc = Convert.ToDouble(msgArray[socIdx]) / 10;
-                    // The upper bound applies after dividing by ten, so raw values up to 10000
-                    // pass.
-                    if (result_soc < 0 || result_soc > 1000)
+                    // The bound applies after dividing by ten: 0 to 100 percent.
+                    if (result_soc < 0 || result_soc > 100)
                     {
                         result_soc = -1;
                     }
                 }
-                catch (IndexOutOfRangeException Ioe)
+                catch (SystemException e)
                 {
-                    Utility.DConsole.WriteLine( Utility.DebugLevel.ERROR, Ioe.Message);
+                    Utility.DConsole.WriteLine( Utility.DebugLevel.ERROR, e.Message);
                 }
 
                 // When the index was past the end, result_soc stays -1 and this falls through to
@@ -449,8 +448,8 @@ namespace PerformanceTestLibrary
                     int result_voltage;
                     try
                     {
-                        // Int16 throws OverflowException for values over 32767, and that is not
-                        // caught here.
+                        // Int16 throws OverflowException for values over 32767, and a non-numeric
+                        // token FormatException; both are caught below like a missing value.
                         result_voltage =  Convert.ToInt16(msgArray[voltageIdx]);
                         // Negative voltages are dropped quietly and the earlier valid SoC stays in
                         // place.
@@ -459,11 +458,11 @@ namespace PerformanceTestLibrary
                             ReadTargetVoltage = result_voltage;
                         }
                     }
-                    catch (IndexOutOfRangeException Ioe)
+                    catch (SystemException e)
                     {
-                        Utility.DConsole.WriteLine( Utility.DebugLevel.ERROR, Ioe.Message);
-                        // A message with VOL as its last token undoes the SoC already raised above
-                        // by raising -1 right after it.
+                        Utility.DConsole.WriteLine( Utility.DebugLevel.ERROR, e.Message);
+                        // A message with VOL as its last token, or no number after it, undoes the
+                        // SoC already raised above by raising -1 right after it.
                         SoC = -1;
                         return;
                     }
