@@ -62,7 +62,8 @@ namespace Tests
         public static void Stop(Process target)
         {
             Process.Start("pkill", "-P " + target.Id).WaitForExit();
-            target.Kill();
+            // kill, not Process.Kill: the stand-in ends by itself once its socat has ended
+            Process.Start("kill", target.Id.ToString()).WaitForExit();
             target.WaitForExit();
         }
     }

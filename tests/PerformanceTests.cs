@@ -105,6 +105,25 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Starts a serial run on port, calls sent once it started, and returns the value that
+        /// stopped it as invalid.
+        /// </summary>
+        private static double? InvalidSocOfARun(string port, Action sent)
+        {
+            PerformanceTestData pTData = NewTestData();
+            pTData.targetSerial.PortName = port;
+            UpdateChartLog chartLog = NewChartLog(pTData);
+            chartLog.Target = pTData.targetSerial;
+            double? invalid = null;
+            chartLog.onEventInvalidSOC += (s, value) => invalid = value;
+
+            Assert.True(chartLog.Start());
+            sent();
+            Assert.True(Bench.WaitFor(() => invalid != null, 20));
+            return invalid;
+        }
+
         [Fact]
         public void SerialRunStopsOnAnInvalidSocOrAPortThatDoesNotOpen()
         {
@@ -112,20 +131,11 @@ namespace Tests
             pTData.targetSerial.PortName = "/tmp/no-such-port";
             Assert.False(NewChartLog(pTData).Start());
 
-            pTData = NewTestData();
             string port = "/tmp/ttyBENCHX" + Process.GetCurrentProcess().Id;
             Process target = Bench.StartTarget(port, "--soc 50 --invalid-after 2");
             try
             {
-                pTData.targetSerial.PortName = port;
-                UpdateChartLog chartLog = NewChartLog(pTData);
-                chartLog.Target = pTData.targetSerial;
-                double? invalid = null;
-                chartLog.onEventInvalidSOC += (s, value) => invalid = value;
-
-                Assert.True(chartLog.Start());
-                Assert.True(Bench.WaitFor(() => invalid != null, 20));
-                Assert.Equal(-1.0, invalid);
+                Assert.Equal(-1.0, InvalidSocOfARun(port, () => { }));
             }
             finally
             {
@@ -133,26 +143,18 @@ namespace Tests
             }
 
             // a line whose SOC is no number
-            pTData = NewTestData();
             port = "/tmp/ttyBENCHN" + Process.GetCurrentProcess().Id;
             Process pair = Process.Start("socat", "PTY,link=" + port + ",raw,echo=0 PTY,link=" + port + "-board,raw,echo=0");
             try
             {
                 Assert.True(Bench.WaitFor(() => File.Exists(port) && File.Exists(port + "-board"), 10));
-                pTData.targetSerial.PortName = port;
-                UpdateChartLog chartLog = NewChartLog(pTData);
-                chartLog.Target = pTData.targetSerial;
-                double? invalid = null;
-                chartLog.onEventInvalidSOC += (s, value) => invalid = value;
-
-                Assert.True(chartLog.Start());
-                Process.Start("bash", "-c 'printf \"LANNETOR_SWFG VOL=3800 SOC=abc\\r\\n\" > " + port + "-board'").WaitForExit();
-                Assert.True(Bench.WaitFor(() => invalid != null, 10));
-                Assert.Equal(-1.0, invalid);
+                Assert.Equal(-1.0, InvalidSocOfARun(port, () =>
+                    Process.Start("bash", "-c 'printf \"LANNETOR_SWFG VOL=3800 SOC=abc\\r\\n\" > " + port + "-board'").WaitForExit()));
             }
             finally
             {
-                pair.Kill();
+                // socat may have ended already with the run's port
+                Process.Start("kill", pair.Id.ToString()).WaitForExit();
             }
         }
 
