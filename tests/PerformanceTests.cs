@@ -208,6 +208,7 @@ namespace Tests
             Button scan = (Button)ble.Controls["button1"];
             scan.PerformClick();
             scan.PerformClick();
+            // a second of the window's events
             Bench.WaitFor(() => false, 1);
             Assert.False(ble.uart_opened);
             Assert.Equal(0, ble.i);

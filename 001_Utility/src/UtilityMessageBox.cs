@@ -32,6 +32,7 @@ namespace Utility
         // message
         public static string MessageSerialPortOpenError = "Serial port open failed.";
         public static string MessageInvalidSOC = "The test has been stopped: an invalid SOC, or an over current.";
+        public static string MessageFindResourcesError = "Finding resources failed.";
 
         public UtilityMessageBox()
         {

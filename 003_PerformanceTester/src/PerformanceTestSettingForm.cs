@@ -85,8 +85,8 @@ namespace PerformanceTester
             // A search that threw leaves the arrays it did not reach null; the user is told why.
             if (e.Error != null)
             {
-                DConsole.WriteLine(DebugLevel.ERROR, "Finding resources failed. " + e.Error.Message);
-                UtilityMessageBox.MessageBoxErrorButtonOK("Finding resources failed.\n" + e.Error.Message);
+                DConsole.WriteLine(DebugLevel.ERROR, UtilityMessageBox.MessageFindResourcesError + " " + e.Error.Message);
+                UtilityMessageBox.MessageBoxErrorButtonOK(UtilityMessageBox.MessageFindResourcesError + "\n" + e.Error.Message);
             }
             this.gpibSettingsControl1.UpdateResources(gpibResources,serialResources);
         }
