@@ -49,38 +49,7 @@ namespace PerformanceTestLibrary
             }
             public double Value { get; private set; }
         }
-        updatedSoC u_soc;
-        public event updatedSoC OnUpdatedSoC
-        {
-            add
-            {
-                // Lock-free add: retry until no other thread has swapped the delegate between our
-                // read and our write, so concurrent subscribers are never lost.
-                updatedSoC DeleUpdate;
-                DeleUpdate = u_soc;
-                updatedSoC DeleAfter;
-                do
-                {
-                    DeleAfter = DeleUpdate;
-                    updatedSoC DeleNew = (updatedSoC)Delegate.Combine(DeleAfter, value);
-                    DeleUpdate = System.Threading.Interlocked.CompareExchange<updatedSoC>(ref u_soc, DeleNew, DeleAfter);
-                } while (DeleUpdate != DeleAfter);
-            }
-            remove
-            {
-                // Same compare-and-swap loop as add; removing a handler that was never added
-                // leaves the list unchanged.
-                updatedSoC DeleUpdate;
-                DeleUpdate = u_soc;
-                updatedSoC DeleAfter;
-                do
-                {
-                    DeleAfter = DeleUpdate;
-                    updatedSoC DeleNew = (updatedSoC)Delegate.Remove(DeleAfter, value);
-                    DeleUpdate = System.Threading.Interlocked.CompareExchange<updatedSoC>(ref u_soc, DeleNew, DeleAfter);
-                } while (DeleUpdate != DeleAfter);
-            }
-        }
+        public event updatedSoC OnUpdatedSoC;
         public double SoC
         {
             get { return _target_soc; }
@@ -89,11 +58,11 @@ namespace PerformanceTestLibrary
                 _target_soc = value;
                 // The field is read twice, so a handler removed on another thread between the
                 // check and the call can still end up as null here.
-                if (u_soc != null)
+                if (OnUpdatedSoC != null)
                 {
                     // The handler runs on whichever thread set SoC, which can be a timer or serial
                     // thread, so a Windows Forms listener must marshal to the UI thread itself.
-                    u_soc(this, new UpdatedSoCEventArgs(this._target_soc));
+                    OnUpdatedSoC(this, new UpdatedSoCEventArgs(this._target_soc));
                 }
             }
         }
@@ -109,34 +78,7 @@ namespace PerformanceTestLibrary
             }
             public int Value { get; private set; }
         }
-        updatedTargetVoltage u_targetV;
-        public event updatedTargetVoltage OnUpdatedTargetVoltage
-        {
-            add
-            {
-                updatedTargetVoltage DeleUpdate;
-                DeleUpdate = u_targetV;
-                updatedTargetVoltage DeleAfter;
-                do
-                {
-                    DeleAfter = DeleUpdate;
-                    updatedTargetVoltage DeleNew = (updatedTargetVoltage)Delegate.Combine(DeleAfter, value);
-                    DeleUpdate = System.Threading.Interlocked.CompareExchange<updatedTargetVoltage>(ref u_targetV, DeleNew, DeleAfter);
-                } while (DeleUpdate != DeleAfter);
-            }
-            remove
-            {
-                updatedTargetVoltage DeleUpdate;
-                DeleUpdate = u_targetV;
-                updatedTargetVoltage DeleAfter;
-                do
-                {
-                    DeleAfter = DeleUpdate;
-                    updatedTargetVoltage DeleNew = (updatedTargetVoltage)Delegate.Remove(DeleAfter, value);
-                    DeleUpdate = System.Threading.Interlocked.CompareExchange<updatedTargetVoltage>(ref u_targetV, DeleNew, DeleAfter);
-                } while (DeleUpdate != DeleAfter);
-            }
-        }
+        public event updatedTargetVoltage OnUpdatedTargetVoltage;
         int _target_voltage = 0;
         public int ReadTargetVoltage
         {
@@ -144,9 +86,9 @@ namespace PerformanceTestLibrary
             set
             {
                 _target_voltage = value;
-                if (u_targetV != null)
+                if (OnUpdatedTargetVoltage != null)
                 {
-                    u_targetV(this, new UpdatedTargetVoltageEventArgs(this._target_voltage));
+                    OnUpdatedTargetVoltage(this, new UpdatedTargetVoltageEventArgs(this._target_voltage));
                 }
             }
         }
@@ -162,34 +104,7 @@ namespace PerformanceTestLibrary
             }
             public int Value { get; private set; }
         }
-        updatedTargetTime u_targetT;
-        public event updatedTargetTime OnUpdatedTargetTime
-        {
-            add
-            {
-                updatedTargetTime DeleUpdate;
-                DeleUpdate = u_targetT;
-                updatedTargetTime DeleAfter;
-                do
-                {
-                    DeleAfter = DeleUpdate;
-                    updatedTargetTime DeleNew = (updatedTargetTime)Delegate.Combine(DeleAfter, value);
-                    DeleUpdate = System.Threading.Interlocked.CompareExchange<updatedTargetTime>(ref u_targetT, DeleNew, DeleAfter);
-                } while (DeleUpdate != DeleAfter);
-            }
-            remove
-            {
-                updatedTargetTime DeleUpdate;
-                DeleUpdate = u_targetT;
-                updatedTargetTime DeleAfter;
-                do
-                {
-                    DeleAfter = DeleUpdate;
-                    updatedTargetTime DeleNew = (updatedTargetTime)Delegate.Remove(DeleAfter, value);
-                    DeleUpdate = System.Threading.Interlocked.CompareExchange<updatedTargetTime>(ref u_targetT, DeleNew, DeleAfter);
-                } while (DeleUpdate != DeleAfter);
-            }
-        }
+        public event updatedTargetTime OnUpdatedTargetTime;
         int _target_time = 0;
         public int ReadTargetTime
         {
@@ -197,9 +112,9 @@ namespace PerformanceTestLibrary
             set
             {
                 _target_time = value;
-                if (u_targetT != null)
+                if (OnUpdatedTargetTime != null)
                 {
-                    u_targetT(this, new UpdatedTargetTimeEventArgs(this._target_time));
+                    OnUpdatedTargetTime(this, new UpdatedTargetTimeEventArgs(this._target_time));
                 }
             }
         }
