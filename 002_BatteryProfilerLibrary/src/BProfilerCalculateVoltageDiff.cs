@@ -102,7 +102,7 @@ namespace BatteryProfilerLibrary
         long startTicks = 0;
         long startNewIndexOfSocTicks = 0;
         long current_check_count = 0;  // for debug
-        long voltage_ckeck_count = 0;  // for debug
+        long voltage_check_count = 0;  // for debug
         /// <summary>
         /// Counts finished 10-sample averages within one SOC step. On discharge, 0 stores the
         /// low-current voltage and 1 the high-current one; on charge only 0 is used before it
@@ -229,7 +229,7 @@ namespace BatteryProfilerLibrary
             }            
         }
 
-        #region INTREFACE
+        #region INTERFACE
 
         /// <summary>
         /// Starts the current item: it opens the log and result writers, configures the meters,
@@ -433,14 +433,14 @@ namespace BatteryProfilerLibrary
             if (s >= this.duration && this.startedNewIndex)
             {
                 this._sum_voltage += this._measuredVoltage;
-                ++this.voltage_ckeck_count;
+                ++this.voltage_check_count;
                 DConsole.WriteLine(DebugLevel.DATA, string.Format("count({0}), ref_voltage({1}), read_voltage({2}), sum_voltage({3})",
-                    this.voltage_ckeck_count, this._ref_voltage, this._measuredVoltage, this._sum_voltage));
+                    this.voltage_check_count, this._ref_voltage, this._measuredVoltage, this._sum_voltage));
                 // Exactly 10 samples per average; the counter resets below, so each pass needs a
                 // fresh 10 seconds.
-                if (10 == this.voltage_ckeck_count)
+                if (10 == this.voltage_check_count)
                 {
-                    this._avg_voltage = this._sum_voltage / this.voltage_ckeck_count;
+                    this._avg_voltage = this._sum_voltage / this.voltage_check_count;
                     // Computed only for the debug output below.
                     double diff = this._ref_voltage - this._avg_voltage;
 
@@ -462,7 +462,7 @@ namespace BatteryProfilerLibrary
 
                     this._sum_voltage = 0.0;
                     this._avg_voltage = 0.0;
-                    this.voltage_ckeck_count = 0;
+                    this.voltage_check_count = 0;
                     ++this.come_in_count;
 
                     {
@@ -680,9 +680,9 @@ namespace BatteryProfilerLibrary
         {
             long tickDiff = DateTime.Now.Ticks - this.startTicks;
 
-            // This value is in seconds despite its name; diffMin/60 below turns it into whole
-            // minutes, compared against relaxationTime (or a fixed 5 for later items).
-            long diffMin = tickDiff / 10000000;
+            // Whole seconds; diffSec/60 below turns them into whole minutes, compared against
+            // relaxationTime (or a fixed 5 for later items).
+            long diffSec = tickDiff / 10000000;
 
             int timeForRelax = 0;
             if (0 == this.idxCalculateItem)
@@ -694,7 +694,7 @@ namespace BatteryProfilerLibrary
                 timeForRelax = 5;
             }
 
-            if (diffMin/60 >= timeForRelax)
+            if (diffSec/60 >= timeForRelax)
             {
                 this.relaxTimer.Stop();
                 if (0 == this.idxCalculateItem && this.idxSOC <= this.bProfileData.IDX_LAST)
@@ -801,7 +801,7 @@ namespace BatteryProfilerLibrary
             this._sum_voltage = 0.0;
 
             this.current_check_count = 0;
-            this.voltage_ckeck_count = 0;
+            this.voltage_check_count = 0;
         }
 
         void psyChangeOutputCurrent(double current)

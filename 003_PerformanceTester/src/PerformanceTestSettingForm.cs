@@ -73,7 +73,7 @@ namespace PerformanceTester
         private void MeterDevicePort_SelectedHandler(String p)
         {
 
-            this.serialPortSettingsControl1.GPIBlDevicePortInfo = p;
+            this.serialPortSettingsControl1.GPIBDevicePortInfo = p;
         }
         private void InterfaceSerialport_SelectedHandler(String p)
         {

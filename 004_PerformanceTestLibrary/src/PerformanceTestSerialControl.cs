@@ -34,7 +34,7 @@ namespace PerformanceTestLibrary
         /// <summary>
         /// The port that the meter control picked.
         /// </summary>
-        public String GPIBlDevicePortInfo
+        public String GPIBDevicePortInfo
         {
             set
             {

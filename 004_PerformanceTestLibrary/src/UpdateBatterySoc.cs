@@ -15,7 +15,7 @@ namespace PerformanceTestLibrary
 
     private updatedSoC _OnUpdatedSoC_Event;
     private updatedCurrent _OnUpdatedCurrent_Event;
-    private OPERATION_MODE _opMpde;
+    private OPERATION_MODE _opMode;
 
     // Add timer event handler Ticket#SPI-66052 Adding low power mode
     private PerformanceTestData pTData;
@@ -47,7 +47,7 @@ namespace PerformanceTestLibrary
       add { _OnUpdatedCurrent_Event += value; }
       remove { _OnUpdatedCurrent_Event -= value; }
     }
-    public OPERATION_MODE Mode { get => _opMpde; set => _opMpde = value; }
+    public OPERATION_MODE Mode { get => _opMode; set => _opMode = value; }
     public int Capacity {
       get => _capacity;
       set
@@ -196,7 +196,7 @@ namespace PerformanceTestLibrary
       double current_capacity = 0;
       long elapsed = 0;
 
-      _measured_soc = cal_soc(e.SignalTime, out current_capacity, out elapsed, _opMpde);
+      _measured_soc = cal_soc(e.SignalTime, out current_capacity, out elapsed, _opMode);
 
       if (double.IsNaN(current_capacity))
         return;
