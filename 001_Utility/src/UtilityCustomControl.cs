@@ -86,8 +86,8 @@ namespace Utility
 
         protected override void OnCreateControl()
         {
-            Minimum = (decimal)nuUpDown[0];
-            Maximum = (decimal)nuUpDown[nuUpDown.Length - 1];
+            Minimum = nuUpDown[0];
+            Maximum = nuUpDown[nuUpDown.Length - 1];
             base.OnCreateControl();
         }
 
@@ -174,8 +174,8 @@ namespace Utility
 
         protected override void OnCreateControl()
         {
-            Minimum = (decimal)baudRates[0];
-            Maximum = (decimal)baudRates[baudRates.Length-1];
+            Minimum = baudRates[0];
+            Maximum = baudRates[baudRates.Length-1];
             base.OnCreateControl();
         }
 

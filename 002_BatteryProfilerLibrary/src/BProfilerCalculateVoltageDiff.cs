@@ -141,7 +141,7 @@ namespace BatteryProfilerLibrary
             this.voltmeter = this.bProfileData.voltmeter;
             this.currentmeter = this.bProfileData.currentmeter;
 
-            this.useShunt = (this.bProfileData.formSettingData.shuntResistorValue > 0 ? true : false);
+            this.useShunt = this.bProfileData.formSettingData.shuntResistorValue > 0;
             // batteryCapacity is in mAh, so multiplying by 3600 gives mA·s. Example: 2000 mAh
             // becomes 7,200,000 mA·s, which is the 100 percent reference in
             // calculateTimer_Elapsed.
@@ -256,7 +256,7 @@ namespace BatteryProfilerLibrary
             this.logWriter.WriteHeaderInformationForLogFile();
             {
                 // Result-file header gets true for every item after the first.
-                this.logWriter.WriteHeaderInformationForResultFile(0 == this.idxCalculateItem ? false : true);
+                this.logWriter.WriteHeaderInformationForResultFile(0 != this.idxCalculateItem);
             }
 
             this.voltmeter.Reset();
@@ -408,7 +408,6 @@ namespace BatteryProfilerLibrary
             else
             {
                 // charge
-                this._avg_current = this._sum_current / this.current_check_count;                
                 // This is mA·ms, while batteryCapacity is mA·s, so the charge SOC is scaled 1000
                 // times the discharge scale.
                 this._total_current = this._avg_current * msec;
@@ -424,9 +423,8 @@ namespace BatteryProfilerLibrary
         {          
             this._measuredVoltage = this._readVoltmetreValue();
 
-            // Ticks are 100 ns, so dividing by 10,000,000 gives whole seconds since the step (or
-            // the high-current pass) started.
-            long s = (DateTime.Now.Ticks - this.startNewIndexOfSocTicks) / 10000000;
+            // Whole seconds since the step (or the high-current pass) started.
+            long s = (DateTime.Now.Ticks - this.startNewIndexOfSocTicks) / TimeSpan.TicksPerSecond;
             
             this.logWriter.WriteLogVoltDiff(DateTime.Now, estimatedSOC, measuredCapacity, _ref_voltage, _measuredVoltage, _current);
 
@@ -478,7 +476,7 @@ namespace BatteryProfilerLibrary
                             {
                                 // Values are written in mV. The discharge row is keyed by SOC_I100
                                 // and the charge row by SOC_100.
-                                this.logWriter.WriteAvgVoltDiff((double)this.bProfileData.SOC_I100[this.idxSOC],
+                                this.logWriter.WriteAvgVoltDiff(this.bProfileData.SOC_I100[this.idxSOC],
                                     this.bProfileData.dischgHighIbatVolt[this.idxSOC] * 1000,
                                     this.bProfileData.dischgLowIbatVolt[this.idxSOC] * 1000);
                                 this.startedNewIndex = false;
@@ -493,7 +491,7 @@ namespace BatteryProfilerLibrary
                         }
                         else
                         {
-                            this.logWriter.WriteAvgVoltDiff((double)(this.bProfileData.SOC_100[this.idxSOC]),
+                            this.logWriter.WriteAvgVoltDiff(this.bProfileData.SOC_100[this.idxSOC],
                                     this.bProfileData.chargeIbatVolt[this.idxSOC] * 1000);
                             this.startedNewIndex = false;
                             this.come_in_count = 0;
@@ -682,7 +680,7 @@ namespace BatteryProfilerLibrary
 
             // Whole seconds; diffSec/60 below turns them into whole minutes, compared against
             // relaxationTime (or a fixed 5 for later items).
-            long diffSec = tickDiff / 10000000;
+            long diffSec = tickDiff / TimeSpan.TicksPerSecond;
 
             int timeForRelax = 0;
             if (0 == this.idxCalculateItem)

@@ -60,7 +60,7 @@ namespace BatteryProfilerLibrary
 
             // Any positive shunt resistance selects shunt mode, which changes both the meter setup
             // and the conversion of each reading.
-            useShunt = bProfileData.formSettingData.shuntResistorValue > 0 ? true : false;
+            useShunt = bProfileData.formSettingData.shuntResistorValue > 0;
 
             currentMutex = new Mutex();
             voltageMutex = new Mutex();
@@ -315,7 +315,7 @@ namespace BatteryProfilerLibrary
 
         void ResetData()
         {
-            DConsole.WriteLine(DebugLevel.DATA, string.Format("Reset DATA"));
+            DConsole.WriteLine(DebugLevel.DATA, "Reset DATA");
             _sum_current = 0.0;
             _avg_current = 0.0;
             _total_current = 0.0;
@@ -417,7 +417,7 @@ namespace BatteryProfilerLibrary
         }
         string GetLogFileName()
         {
-            string res = "" + "log_" + "measureCapacity" + ".txt";
+            string res = "log_measureCapacity.txt";
             res = bProfileData.UtilWorkDirectory.WorkDirectory + "\\" + res;
             DConsole.WriteLine(DebugLevel.DATA, "Log filename: " + res);
             return res;

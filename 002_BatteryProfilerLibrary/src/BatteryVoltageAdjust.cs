@@ -166,13 +166,13 @@ namespace BatteryProfilerLibrary
                 aTimer = new System.Timers.Timer();
                 // Both timers tick every second; one drives the adjustment and the other only
                 // reports progress.
-                aTimer.Interval = (double)RELAX_INTVAL;
+                aTimer.Interval = RELAX_INTVAL;
                 aTimer.Elapsed += new System.Timers.ElapsedEventHandler(AdjustTimer_ElapsedHandler);
                 aTimer.Start();
                 
                 // start update timer
                 updateTimer = new System.Timers.Timer();
-                updateTimer.Interval = (double)RELAX_INTVAL;
+                updateTimer.Interval = RELAX_INTVAL;
                 updateTimer.Elapsed += new System.Timers.ElapsedEventHandler(UpdateTimer_ElapsedHandler);
                 updateTimer.Start();
             }
@@ -528,7 +528,7 @@ namespace BatteryProfilerLibrary
 
             if(timerVal > 0 && aTimer != null && isAdjusting)
             {
-                aTimer.Interval = (double)timerVal;
+                aTimer.Interval = timerVal;
                 aTimer.Start();
             }
         }
@@ -697,23 +697,21 @@ namespace BatteryProfilerLibrary
 
             if (diffVolt > 0)
             {
-                diffVolt = Math.Abs(diffVolt);
-
                 if (diffVolt > 0.7)
                 {
-                    iResult = ((double)bProfileData.formSettingData.batteryCapacity * 0.55) / 1000;
+                    iResult = (bProfileData.formSettingData.batteryCapacity * 0.55) / 1000;
                 }
                 else if (diffVolt > 0.3)
                 {
-                    iResult = ((double)bProfileData.formSettingData.batteryCapacity * 0.5) / 1000;
+                    iResult = (bProfileData.formSettingData.batteryCapacity * 0.5) / 1000;
                 }
                 else if (diffVolt > 0.2)
                 {
-                    iResult = ((double)bProfileData.formSettingData.batteryCapacity * 0.3) / 1000;
+                    iResult = (bProfileData.formSettingData.batteryCapacity * 0.3) / 1000;
                 }
                 else
                 {
-                    iResult = ((double)bProfileData.formSettingData.batteryCapacity * 0.25) / 1000;
+                    iResult = (bProfileData.formSettingData.batteryCapacity * 0.25) / 1000;
                 }
             }
 

@@ -81,7 +81,7 @@ namespace PerformanceTestLibrary
       _prevTime = DateTime.Now;
       // A shunt value of zero selects direct current measurement. Any other value selects 4-wire
       // and the shunt division in readValue.
-      bool use4wire = (pTData.shuntResistorValue == 0.0) ? false : true;
+      bool use4wire = pTData.shuntResistorValue != 0.0;
       pTData.currentmeter.Reset();
       pTData.currentmeter.SetConfigureDCRangeAndResolution(use4wire, 0.1, 0.0000001);
       pTData.currentmeter.SetMeasurementDCIntegrationTime(use4wire, 10);
@@ -242,19 +242,13 @@ namespace PerformanceTestLibrary
         return 0;
 
       // Example: 3,240,000 * 100 / 6,480,000 = 50.0.
-      double tsoc = current_capacity * 100.0 / _total_bat_cap;
-
-      return tsoc;
+      return current_capacity * 100.0 / _total_bat_cap;
     }
 
     private long timer_get_elapsed()
     {
-      DateTime now = DateTime.Now;
-      long now_ticks = now.Ticks;
-      long elapse_ticks = now_ticks - _ref_time;
       // Integer division truncates, so elapsed is whole seconds since Start.
-      long elapse_time = elapse_ticks / TimeSpan.TicksPerSecond;
-      return elapse_time;
+      return (DateTime.Now.Ticks - _ref_time) / TimeSpan.TicksPerSecond;
     }
 
     private double readValue()

@@ -192,7 +192,7 @@ namespace PerformanceTestLibrary
         public bool Start(bool useBleDongle, int interval)
         {
             Utility.DConsole.WriteLine( Utility.DebugLevel.FLOW, String.Format("useDongleInterface({0})", pTData.useDongleInterface.ToString()));
-            if ((pTData.useDongleInterface) == true)
+            if (pTData.useDongleInterface)
             {
                 // The handler is removed before it is added, so a second Start without Stop still
                 // reads the dongle SoC once per tick.
