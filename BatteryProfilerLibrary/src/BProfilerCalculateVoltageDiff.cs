@@ -1019,11 +1019,7 @@ namespace BatteryProfilerLibrary
 
         private String _GetAverageFilename()
         {
-            string averageFilename = string.Empty;
-
-            string typeOp = this._GetTypeOfOperation();
-
-            averageFilename = this.bProfileData.UtilWorkDirectory.WorkDirectory + this.bProfileData.UtilWorkDirectory.profileConfAndResultInfoFile;
+            string averageFilename = this.bProfileData.UtilWorkDirectory.WorkDirectory + this.bProfileData.UtilWorkDirectory.profileConfAndResultInfoFile;
 
             DConsole.WriteLine(DebugLevel.DATA, "Average filename: " + averageFilename);
 

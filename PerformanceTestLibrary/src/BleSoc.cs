@@ -336,7 +336,7 @@ namespace PerformanceTestLibrary
                     Console.WriteLine("Calnorix >>> addr : " + scanList[k].addr.ToString() + "\n");
                     bdaddr = ByteArrayToMACString(scanList[k].addr, 6);
                     Console.WriteLine("Calnorix >>> output : " + bdaddr + " \n");
-                    listView1.Items.Add(new ListViewItem(new string[] { k.ToString(), scanList[k].data.ToString(),bdaddr.ToString()}));
+                    listView1.Items.Add(new ListViewItem(new string[] { k.ToString(), scanList[k].data, bdaddr }));
                 }
             }
 
@@ -478,9 +478,7 @@ namespace PerformanceTestLibrary
                                        "STATE_NONE"};
 
             // status must be 0..12; the table mirrors Socfm_State order one to one.
-            string statuss = socfm_state_str[status];
-
-            lbBLEstatuss.Text = statuss;
+            lbBLEstatuss.Text = socfm_state_str[status];
         }
 
         delegate void TimerEventFiredDelegate();
